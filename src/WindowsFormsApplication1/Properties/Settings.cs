@@ -18,5 +18,50 @@ namespace WindowsFormsApplication1.Properties
                 return defaultInstance;
             }
         }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string MainMenuLocation
+        {
+            get
+            {
+                return ((string)(this["MainMenuLocation"]));
+            }
+            set
+            {
+                this["MainMenuLocation"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string SharedLocation
+        {
+            get
+            {
+                return ((string)(this["SharedLocation"]));
+            }
+            set
+            {
+                this["SharedLocation"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string SPSharedLocation
+        {
+            get
+            {
+                return ((string)(this["SPSharedLocation"]));
+            }
+            set
+            {
+                this["SPSharedLocation"] = value;
+            }
+        }
     }
 }

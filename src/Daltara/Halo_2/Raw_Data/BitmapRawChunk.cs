@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using Daltara.Halo_2.Map;
 using Daltara.Halo_2.Raw.ugh_;
-using DECR_;
 
 namespace Daltara.Halo_2.Raw_Data
 {

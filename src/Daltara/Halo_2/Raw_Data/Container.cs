@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Daltara.Halo_2.Map;
+using Daltara.Halo_2.Raw.ugh_;
 using System.IO;
 using System.Windows.Forms;
 
@@ -459,7 +460,7 @@ namespace Daltara.Halo_2.Raw_Data
             int ltmpNumber = map.ltmp.Find_Lightmap_Number__By_Ident(m.Ident);
             if (map.ltmp.Ident[ltmpNumber] != -1)
             {
-                map.br.BaseStream.Position = m.Offset + 8;
+                map.br.BaseStream.Position = map.sbsp.Offset[ltmpNumber] + 8;
                 int offset = map.br.ReadInt32();
                 offset -= map.sbsp.Magic[ltmpNumber];
 

@@ -29,6 +29,9 @@ public class hardCoded_effe
         // while other code has the map open. Nothing is written here.
         FileStream r = new FileStream(meta.map.FileName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
         BinaryReader buff = new BinaryReader(r);
+        // The reader and the file are closed in the finally block, also when a read throws.
+        try
+        {
 
         /*
         ============================================
@@ -418,9 +421,12 @@ public class hardCoded_effe
             }
         }
 
-        // The reader is closed first and the file stream after it. If a read throws partway
-        // through, neither of them is closed.
-        buff.Close();
-        r.Close();
+        }
+        finally
+        {
+            // The reader is closed first and the file stream after it.
+            buff.Close();
+            r.Close();
+        }
     }
 }

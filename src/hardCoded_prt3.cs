@@ -31,6 +31,9 @@ public class hardCoded_prt3
         // can stay open alongside the map's handles.
         var fs = new System.IO.FileStream(meta.map.FileName, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
         var br = new System.IO.BinaryReader(fs);
+        // The reader and the file are closed in the finally block, also when a read throws.
+        try
+        {
         // Each top-level reflexive sits at a fixed offset inside the tag: a 4-byte count, then a
         // 4-byte pointer. For example, offset 20 holds the count and offset 24 holds the pointer.
         br.BaseStream.Position = meta.Offset + 20;
@@ -327,9 +330,13 @@ public class hardCoded_prt3
                 }
             }
         }
-        // The reader is closed before the stream, and both must close so that the file handle
-        // opened at the top is released.
-        br.Close();
-        fs.Close();
+        }
+        finally
+        {
+            // The reader is closed before the stream, and both must close so that the file handle
+            // opened at the top is released.
+            br.Close();
+            fs.Close();
+        }
     }
 }

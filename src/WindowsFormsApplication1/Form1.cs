@@ -55,7 +55,17 @@ namespace WindowsFormsApplication1
 
         private void OpenMap(string mapFile)
         {
-            map = new HaloMap(mapFile, true);
+            // A map that cannot be read, as when a shared map that it needs is missing, is not
+            // opened, and the window keeps what it had.
+            try
+            {
+                map = new HaloMap(mapFile, true);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
             Text = "WindowsFormsApplication1 - " + mapFile;
             FillTree();
         }

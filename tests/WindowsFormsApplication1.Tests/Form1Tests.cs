@@ -21,6 +21,21 @@ namespace WindowsFormsApplication1.Tests
         }
 
         [Fact]
+        public void AMapWhoseSharedMapIsMissingIsNotOpenedAndTheWindowStays()
+        {
+            using (TestMap t = new TestMap())
+            {
+                Properties.Settings.Default.SharedLocation = "";
+                Form1 form = null;
+                TestMap.ClosingMessageBoxes(() => form = new Form1(t.MapPath));
+
+                Assert.Empty(form.Controls.OfType<TreeView>().Single().Nodes);
+                Assert.Equal("WindowsFormsApplication1", form.Text);
+                form.Dispose();
+            }
+        }
+
+        [Fact]
         public void ShowLayoutOfTheSelectedDecalListsItsIdents()
         {
             using (TestMap t = new TestMap())

@@ -32,6 +32,21 @@ namespace WindowsFormsApplication1.Tests
         }
 
         [Fact]
+        public void ALightmapKeepsEachOfItsPalettes()
+        {
+            using (TestMap t = new TestMap())
+            {
+                // Two palettes of 256 colors, at 0x800 and 0xC00.
+                t.Int(t.Offset[TestMap.Ltmp] + 136 + 8, 2);
+                t.Int(t.Offset[TestMap.Ltmp] + 136 + 12, 0x800 + TestMap.BspMagic);
+                t.Save();
+                HaloMap map = new HaloMap(t.MapPath, false);
+
+                Assert.Equal(t.Read(t.MapPath).Skip(0x800).Take(2 * 256 * 4), map.ltmp.color[0].SelectMany(c => new[] { c.A, c.R, c.G, c.B }));
+            }
+        }
+
+        [Fact]
         public void PopulateTreeViewListsTheTagsUnderTheirClasses()
         {
             using (TestMap t = new TestMap())

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Xml;
 using Daltara.Halo_2.Map;
 using Daltara.Halo_2.Raw_Data;
 using Xunit;
@@ -35,11 +36,41 @@ namespace WindowsFormsApplication1.Tests
                 bitm.Raw.ExtractToFile(output, bitm);
 
                 Assert.Equal(t.Lod0.Concat(t.Lod1), File.ReadAllBytes(output + ".raw"));
-                string[] xml = File.ReadAllLines(output + ".raw.xml");
-                Assert.Equal(4, xml.Length);
-                Assert.StartsWith("<raw class=\"Bitmap\" name=\"" + TestMap.Names[TestMap.Bitm], xml[0]);
-                Assert.Contains("offset=" + TestMap.SharedLod + "\" size=" + t.Lod1.Length + "\" location=" + t.Lod0.Length + "\"", xml[2]);
+                XmlDocument xml = new XmlDocument();
+                xml.Load(output + ".raw.xml");
+                Assert.Equal(new[] { "Bitmap", TestMap.Names[TestMap.Bitm] }, new[] { xml.DocumentElement.GetAttribute("class"), xml.DocumentElement.GetAttribute("name") });
+                Assert.Equal(new[] { "0", "" + t.Lod0.Length }, Locations(xml));
+                XmlElement shared = (XmlElement)xml.DocumentElement.ChildNodes[1];
+                Assert.Equal(new[] { "" + (t.Lod0At + 4), "" + TestMap.SharedLod, "" + t.Lod1.Length }, new[] { shared.GetAttribute("pointerOffset"), shared.GetAttribute("offset"), shared.GetAttribute("size") });
             }
+        }
+
+        [Fact]
+        public void ABspWithAnEmptyPointerAndAnEmptyBlockLoadsAndExtractsTheRawItHas()
+        {
+            using (TestMap t = new TestMap())
+            {
+                int b = t.Offset[TestMap.Sbsp];
+                t.Int(b + 640, -1);
+                t.Int(b + 580, 0);
+                t.Int(b + 584, 0);
+                t.Save();
+                Meta sbsp = new HaloMap(t.MapPath, true).metalist[TestMap.Sbsp];
+                Assert.Null(sbsp.Raw.chunks[0].ms);
+
+                string output = Path.Combine(t.Dir, "bsp");
+                sbsp.Raw.ExtractToFile(output, sbsp);
+
+                Assert.Equal(t.Lightmap, File.ReadAllBytes(output + ".raw"));
+                XmlDocument xml = new XmlDocument();
+                xml.Load(output + ".raw.xml");
+                Assert.Equal(new[] { "0", "0" }, Locations(xml));
+            }
+        }
+
+        static string[] Locations(XmlDocument xml)
+        {
+            return xml.DocumentElement.ChildNodes.Cast<XmlElement>().Select(c => c.GetAttribute("location")).ToArray();
         }
 
         [Fact]
@@ -66,6 +97,17 @@ namespace WindowsFormsApplication1.Tests
                 Assert.Equal(new[] { t.Sound0.Length, t.Sound1.Length }, raw.chunks.Select(c => c.size));
                 Assert.Equal(new[] { t.Sound0, t.Sound1 }, raw.chunks.Select(c => c.ms.ToArray()));
                 Assert.Equal(new[] { HaloMap.MapType.Internal, HaloMap.MapType.Shared }, raw.chunks.Select(c => c.location).ToArray());
+            }
+        }
+
+        [Fact]
+        public void AMissingSharedMapIsShownAndThrownInsteadOfReadFromTheMapItself()
+        {
+            using (TestMap t = new TestMap())
+            {
+                Properties.Settings.Default.SharedLocation = Path.Combine(t.Dir, "missing.map");
+
+                Assert.Throws<FileNotFoundException>(() => TestMap.ClosingMessageBoxes(() => new HaloMap(t.MapPath, true)));
             }
         }
 

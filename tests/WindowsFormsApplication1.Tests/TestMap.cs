@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using Xunit;
 
 // The map locations are static, and Windows Forms wants one thread at a time.
@@ -165,6 +167,18 @@ namespace WindowsFormsApplication1.Tests
         public static int Id(int tag)
         {
             return unchecked((int)0xE1740000) + tag * 0x10001;
+        }
+
+        // Runs the action while a timer closes each message box it shows, as a user clicking OK.
+        public static void ClosingMessageBoxes(Action action)
+        {
+            using (Timer timer = new Timer())
+            {
+                timer.Interval = 100;
+                timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Close(); };
+                timer.Start();
+                action();
+            }
         }
 
         public static byte[] Bytes(int count, int first)

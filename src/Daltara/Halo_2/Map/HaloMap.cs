@@ -75,42 +75,45 @@ namespace Daltara.Halo_2.Map
             // tables, because IndexHeader sets primaryMagic and secondaryMagic from values in the
             // header, and the later readers use those magics.
             Open(MapType.Internal);
-
-            mh = new MapHeader(ref br);
-            ih = new IndexHeader(ref br, this);
-            ii = new IndexItems(ref br, this);
-            si = new StringItems(ref br, this);
-
-            sbsp = new Raw.Scenario_Structure_Bsp(ref br, this);
+            // The map is closed even when a reader throws on a corrupt map.
             try
             {
-                // A lightmap that fails to load is ignored so that maps without one can still be
-                // opened.
-                ltmp = new Raw.Lightmap(ref br, this);
-            }
-            catch
-            {
-                // Map doesnt have lightmap loaded yet
-            }
+                mh = new MapHeader(ref br);
+                ih = new IndexHeader(ref br, this);
+                ii = new IndexItems(ref br, this);
+                si = new StringItems(ref br, this);
 
-            if (LoadInMemory)
-            {
-                metalist = new List<Meta>();
-
-                for (int i = 0; i < ih.metaCount; i++)
+                sbsp = new Raw.Scenario_Structure_Bsp(ref br, this);
+                try
                 {
-                    // Meta is built from the index that findIndexNumber finds for the i-th class
-                    // and name, so when two entries share a class and name, both resolve to the
-                    // first one.
-                    Meta m = new Meta(findIndexNumber(ii.Class[i], ii.Name[i]), this);
-                    m.ReadMetaIntoMemory();
-                    metalist.Add(m);
+                    // A lightmap that fails to load is ignored so that maps without one can still be
+                    // opened.
+                    ltmp = new Raw.Lightmap(ref br, this);
+                }
+                catch
+                {
+                    // Map doesnt have lightmap loaded yet
+                }
+
+                if (LoadInMemory)
+                {
+                    metalist = new List<Meta>();
+
+                    for (int i = 0; i < ih.metaCount; i++)
+                    {
+                        // Meta is built from the index that findIndexNumber finds for the i-th class
+                        // and name, so when two entries share a class and name, both resolve to the
+                        // first one.
+                        Meta m = new Meta(findIndexNumber(ii.Class[i], ii.Name[i]), this);
+                        m.ReadMetaIntoMemory();
+                        metalist.Add(m);
+                    }
                 }
             }
-
-            // Close assumes Open succeeded. If the file is missing, Open only shows a message, and
-            // bw is left null here.
-            Close();
+            finally
+            {
+                Close();
+            }
         }
 
         /// <summary>
@@ -119,13 +122,15 @@ namespace Daltara.Halo_2.Map
         /// <param name="type">The type of map you want to load</param>
         public void Open(MapType type)
         {
-            // A failure to open a file only shows a message box. The streams keep their previous
-            // values, which may be null or closed.
+            // A failure to open a file shows a message box and is then thrown on to the caller.
             try
             {
                 // Locations are reloaded on every open so that changes in the settings apply
                 // without a restart.
                 Settings.Settings.LoadMapLocations();
+                // The streams of the previous open are closed before they are replaced.
+                if (fs != null)
+                    Close();
                 switch (type)
                 {
 
@@ -166,6 +171,7 @@ namespace Daltara.Halo_2.Map
             catch
             {
                 MessageBox.Show(type.ToString() + " map not found");
+                throw;
             }
         }
 
@@ -202,7 +208,8 @@ namespace Daltara.Halo_2.Map
             }
             catch
             {
-                // Map doesnt have lightmap loaded yet
+                // Map doesnt have lightmap loaded yet, or no longer has one
+                ltmp = null;
             }
 
             if (LoadInMemory)
@@ -319,6 +326,7 @@ namespace Daltara.Halo_2.Map
             {
                 // Without loaded metas, the tree is built from the index tables, and its nodes
                 // carry no Tag.
+                tv.Nodes.Clear();
                 ArrayList cList = new ArrayList();
 
                 for (int i = 0; i < ih.metaCount; i++)
@@ -348,8 +356,8 @@ namespace Daltara.Halo_2.Map
         /// <returns>A byte array holding the data you wanted</returns>
         public Byte[] GetRawData(int offset, int size)
         {
-            // Open is called here and called again in the internal branch below. The streams from
-            // the first call are replaced without being closed.
+            // Open is called here and called again in the internal branch below, which closes the
+            // streams from the first call.
             Open(MapType.Internal);
             Settings.Settings.LoadMapLocations();
 

@@ -91,11 +91,12 @@ namespace Daltara.Halo_2.Map
                     int Count = br.ReadInt32();
                     int PalletteData = br.ReadInt32() - map.sbsp.Magic[i];
                     PalletteOffset[i] = PalletteData;
+                    // The palettes of a lightmap follow one another, 256 colors each.
+                    color[i] = new ColorPallette[Count * 256];
                     for (int c = 0; c < Count; c++)
                     {
                         br.BaseStream.Position = PalletteData + c * 256 * 4;
-                        color[i] = new ColorPallette[256];
-                        for (int cc = 0; cc < 256; cc++)
+                        for (int cc = c * 256; cc < (c + 1) * 256; cc++)
                         {
                             color[i][cc] = new ColorPallette();
                             color[i][cc].A = br.ReadByte();

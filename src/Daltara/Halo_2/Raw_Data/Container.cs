@@ -41,28 +41,34 @@ namespace Daltara.Halo_2.Raw_Data
             BinaryWriter bw2 = new BinaryWriter(fs2);
             RichTextBox report = new RichTextBox();
 
-
-            report.Text = "<raw class=\"" + containerType + "\" name=\"" + m.Name + "\">";
-            // Running sum of earlier chunk sizes, e.g. sizes 100 and 40 give locations 0, 100 and
-            // 140.
-            int loc = 0;
-            for (int i = 0; i < chunks.Count; i++)
+            try
             {
-                report.Text += Environment.NewLine + "<chunk type=\"" + chunks[i].type + "\" Pointer Offset=\"" + chunks[i].offsetOfPointer + "\" offset=" + chunks[i].offset + "\" size=" + chunks[i].size + "\" location=" + loc + "\">";
+                report.Text = "<raw class=\"" + containerType + "\" name=\"" + m.Name + "\">";
+                // Running sum of earlier chunk sizes, e.g. sizes 100 and 40 give locations 0, 100 and
+                // 140.
+                int loc = 0;
+                for (int i = 0; i < chunks.Count; i++)
+                {
+                    report.Text += Environment.NewLine + "<chunk type=\"" + chunks[i].type + "\" pointerOffset=\"" + chunks[i].offsetOfPointer + "\" offset=\"" + chunks[i].offset + "\" size=\"" + chunks[i].size + "\" location=\"" + loc + "\"/>";
 
-                // This dereferences ms, so a chunk that was recorded without reading its data
-                // cannot be written here.
-                bw.BaseStream.Write(chunks[i].ms.ToArray(), 0, chunks[i].size);
+                    // A chunk that was recorded without reading its data is listed but adds no
+                    // bytes.
+                    if (chunks[i].ms == null) continue;
+                    bw.BaseStream.Write(chunks[i].ms.ToArray(), 0, chunks[i].size);
 
-                loc += chunks[i].size;
+                    loc += chunks[i].size;
+                }
+                report.Text += Environment.NewLine + "</raw>";
+                bw2.Write(Encoding.ASCII.GetBytes(report.Text));
             }
-            report.Text += Environment.NewLine + "</raw>";
-            bw2.Write(Encoding.ASCII.GetBytes(report.Text));
-
-            fs.Close();
-            bw.Close();
-            fs2.Close();
-            bw2.Close();
+            finally
+            {
+                fs.Close();
+                bw.Close();
+                fs2.Close();
+                bw2.Close();
+                report.Dispose();
+            }
         }
     }
 
@@ -287,10 +293,13 @@ namespace Daltara.Halo_2.Raw_Data
             offset = map.br.ReadInt32() - map.sbsp.Magic[sbspNumber];
 
             // The first count here is overwritten; only the nested block at offset 16 of the first
-            // element is walked.
-            map.br.BaseStream.Position = offset + 16;
-            count = map.br.ReadInt32();
-            offset = map.br.ReadInt32() - map.sbsp.Magic[sbspNumber];
+            // element is walked, and none when the block is empty.
+            if (count > 0)
+            {
+                map.br.BaseStream.Position = offset + 16;
+                count = map.br.ReadInt32();
+                offset = map.br.ReadInt32() - map.sbsp.Magic[sbspNumber];
+            }
 
             for (int i = 0; i < count; i++)
             {
@@ -462,6 +471,8 @@ namespace Daltara.Halo_2.Raw_Data
             {
                 map.br.BaseStream.Position = map.sbsp.Offset[ltmpNumber] + 8;
                 int offset = map.br.ReadInt32();
+                // A zero pointer means no lightmap block, as in the geometry reader.
+                if (offset == 0) return;
                 offset -= map.sbsp.Magic[ltmpNumber];
 
                 map.br.BaseStream.Position = offset + 128;

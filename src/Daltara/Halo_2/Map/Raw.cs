@@ -108,7 +108,7 @@ namespace Daltara.Halo_2.Map
                 }
             }
 
-            public int Find_Lightmap_Number__By_Ident(int id)
+            public int Find_Lightmap_Number_By_Ident(int id)
             {
                 for (int i = 0; i < Ident.Length; i++)
                 {

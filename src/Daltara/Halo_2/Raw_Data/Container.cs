@@ -466,7 +466,7 @@ namespace Daltara.Halo_2.Raw_Data
         /// </summary>
         public override void Read(Meta m, HaloMap map)
         {
-            int ltmpNumber = map.ltmp.Find_Lightmap_Number__By_Ident(m.Ident);
+            int ltmpNumber = map.ltmp.Find_Lightmap_Number_By_Ident(m.Ident);
             if (map.ltmp.Ident[ltmpNumber] != -1)
             {
                 map.br.BaseStream.Position = map.sbsp.Offset[ltmpNumber] + 8;

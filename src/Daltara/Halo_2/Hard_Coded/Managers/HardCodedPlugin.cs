@@ -16,13 +16,13 @@ namespace Daltara.Halo_2.Hard_Coded.Managers
             switch (meta.Class)
             {
                 case "deca":
-                hardCoded_deca vrtx = new hardCoded_deca(meta, Idents, Strings);
-                metaAttributes = vrtx.layout;
+                hardCoded_deca decal = new hardCoded_deca(meta, Idents, Strings);
+                metaAttributes = decal.layout;
                 break;
 
                 case "effe":
-                hardCoded_effe particleSystem = new hardCoded_effe(meta, Idents, Strings);
-                metaAttributes = particleSystem.layout;
+                hardCoded_effe effect = new hardCoded_effe(meta, Idents, Strings);
+                metaAttributes = effect.layout;
                 break;
 
                 case "prt3":

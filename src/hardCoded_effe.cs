@@ -39,15 +39,15 @@ public class hardCoded_effe
         ============================================
         */
         buff.BaseStream.Position = (meta.Offset + 12);
-        int Unknown1 = buff.ReadInt32();
+        int reflexiveCount1 = buff.ReadInt32();
         // Each reflexive is a count followed by a pointer. Taking away secondaryMagic turns the
         // pointer into a file offset, so every seek into a child block uses the translated value
         // and not the raw one.
-        int Unknown2 = (buff.ReadInt32() - meta.map.secondaryMagic);
+        int reflexiveTranslation1 = (buff.ReadInt32() - meta.map.secondaryMagic);
         // The arguments are name, offset of the count field, chunk count, translated offset, chunk
         // size and the parser index. The later dependency passes find blocks by that parser index,
         // so it has to stay unique for each reflexive kind.
-        layout.Reflexives.Add(new HardCodedLayout.Reflexive("Location/Direction?", meta.Offset + 12, Unknown1, Unknown2, 4, 0));
+        layout.Reflexives.Add(new HardCodedLayout.Reflexive("Location/Direction?", meta.Offset + 12, reflexiveCount1, reflexiveTranslation1, 4, 0));
 
         /*
         ============================================
@@ -55,101 +55,101 @@ public class hardCoded_effe
         ============================================
         */
         buff.BaseStream.Position = (meta.Offset + 20);
-        int Unknown3 = buff.ReadInt32();
-        int Unknown4 = (buff.ReadInt32() - meta.map.secondaryMagic);
-        layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown9", meta.Offset + 20, Unknown3, Unknown4, 56, 1));
+        int reflexiveCount2 = buff.ReadInt32();
+        int reflexiveTranslation2 = (buff.ReadInt32() - meta.map.secondaryMagic);
+        layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown9", meta.Offset + 20, reflexiveCount2, reflexiveTranslation2, 56, 1));
 
 
         // Walks each 56-byte entry of reflexive #2. A count of zero or less skips every nested
         // block under it.
-        for (int i = 0; i < Unknown3; i++)
+        for (int i = 0; i < reflexiveCount2; i++)
         {
             /*
             ============================================
             |> Reflexive #3 Start
             ============================================
             */
-            buff.BaseStream.Position = (Unknown4 + (i * 56) + 24);
-            int Unknown5 = buff.ReadInt32();
-            int Unknown6 = (buff.ReadInt32() - meta.map.secondaryMagic);
+            buff.BaseStream.Position = (reflexiveTranslation2 + (i * 56) + 24);
+            int reflexiveCount3 = buff.ReadInt32();
+            int reflexiveTranslation3 = (buff.ReadInt32() - meta.map.secondaryMagic);
             // After the two four-byte reads the stream sits 8 bytes past the count field. Taking 8
             // off gives back the count field's offset; for example, for entry 0 at translation
             // 1000, that offset is 1024.
-            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Attachments? (lights and sounds)", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown5, Unknown6, 56, 2));
+            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Attachments? (lights and sounds)", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount3, reflexiveTranslation3, 56, 2));
 
             /*
             ============================================
             |> Reflexive #4 Start
             ============================================
             */
-            buff.BaseStream.Position = (Unknown4 + (i * 56) + 32);
-            int Unknown7 = buff.ReadInt32();
-            int Unknown8 = (buff.ReadInt32() - meta.map.secondaryMagic);
-            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown32", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown7, Unknown8, 60, 3));
+            buff.BaseStream.Position = (reflexiveTranslation2 + (i * 56) + 32);
+            int reflexiveCount4 = buff.ReadInt32();
+            int reflexiveTranslation4 = (buff.ReadInt32() - meta.map.secondaryMagic);
+            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown32", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount4, reflexiveTranslation4, 60, 3));
 
             // Each entry of reflexive #4 is 60 bytes. Its nested reflexives sit at offsets 12
             // through 52, 8 bytes apart, and every one of them holds 1-byte chunks.
-            for (int x = 0; x < Unknown7; x++)
+            for (int x = 0; x < reflexiveCount4; x++)
             {
                 /*
                 ============================================
                 |> Reflexive #5 Start
                 ============================================
                 */
-                buff.BaseStream.Position = (Unknown8 + (x * 60) + 12);
-                int Unknown9 = buff.ReadInt32();
-                int Unknown10 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown36", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown9, Unknown10, 1, 4));
+                buff.BaseStream.Position = (reflexiveTranslation4 + (x * 60) + 12);
+                int reflexiveCount5 = buff.ReadInt32();
+                int reflexiveTranslation5 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown36", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount5, reflexiveTranslation5, 1, 4));
 
                 /*
                 ============================================
                 |> Reflexive #6 Start
                 ============================================
                 */
-                buff.BaseStream.Position = (Unknown8 + (x * 60) + 20);
-                int Unknown11 = buff.ReadInt32();
-                int Unknown12 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown39", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown11, Unknown12, 1, 5));
+                buff.BaseStream.Position = (reflexiveTranslation4 + (x * 60) + 20);
+                int reflexiveCount6 = buff.ReadInt32();
+                int reflexiveTranslation6 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown39", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount6, reflexiveTranslation6, 1, 5));
 
                 /*
                 ============================================
                 |> Reflexive #7 Start
                 ============================================
                 */
-                buff.BaseStream.Position = (Unknown8 + (x * 60) + 28);
-                int Unknown13 = buff.ReadInt32();
-                int Unknown14 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown42", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown13, Unknown14, 1, 6));
+                buff.BaseStream.Position = (reflexiveTranslation4 + (x * 60) + 28);
+                int reflexiveCount7 = buff.ReadInt32();
+                int reflexiveTranslation7 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown42", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount7, reflexiveTranslation7, 1, 6));
 
                 /*
                 ============================================
                 |> Reflexive #8 Start
                 ============================================
                 */
-                buff.BaseStream.Position = (Unknown8 + (x * 60) + 36);
-                int Unknown15 = buff.ReadInt32();
-                int Unknown16 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown45", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown15, Unknown16, 1, 7));
+                buff.BaseStream.Position = (reflexiveTranslation4 + (x * 60) + 36);
+                int reflexiveCount8 = buff.ReadInt32();
+                int reflexiveTranslation8 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown45", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount8, reflexiveTranslation8, 1, 7));
 
                 /*
                 ============================================
                 |> Reflexive #9 Start
                 ============================================
                 */
-                buff.BaseStream.Position = (Unknown8 + (x * 60) + 44);
-                int Unknown17 = buff.ReadInt32();
-                int Unknown18 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown48", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown17, Unknown18, 1, 8));
+                buff.BaseStream.Position = (reflexiveTranslation4 + (x * 60) + 44);
+                int reflexiveCount9 = buff.ReadInt32();
+                int reflexiveTranslation9 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown48", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount9, reflexiveTranslation9, 1, 8));
 
                 /*
                 ============================================
                 |> Reflexive #10 Start
                 ============================================
                 */
-                buff.BaseStream.Position = (Unknown8 + (x * 60) + 52);
-                int Unknown19 = buff.ReadInt32();
-                int Unknown20 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown51", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown19, Unknown20, 1, 9));
+                buff.BaseStream.Position = (reflexiveTranslation4 + (x * 60) + 52);
+                int reflexiveCount10 = buff.ReadInt32();
+                int reflexiveTranslation10 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown51", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount10, reflexiveTranslation10, 1, 9));
             }
 
             /*
@@ -157,131 +157,131 @@ public class hardCoded_effe
             |> Reflexive #11 Start
             ============================================
             */
-            buff.BaseStream.Position = (Unknown4 + (i * 56) + 40);
-            int Unknown21 = buff.ReadInt32();
-            int Unknown22 = (buff.ReadInt32() - meta.map.secondaryMagic);
+            buff.BaseStream.Position = (reflexiveTranslation2 + (i * 56) + 40);
+            int reflexiveCount11 = buff.ReadInt32();
+            int reflexiveTranslation11 = (buff.ReadInt32() - meta.map.secondaryMagic);
             // Reflexive #11 is read only after the nested loop above has finished. Because of
             // that, its position is worked out again from the parent entry instead of taken from
             // the stream.
-            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown55", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown21, Unknown22, 20, 10));
+            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown55", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount11, reflexiveTranslation11, 20, 10));
 
             /*
             ============================================
             |> Reflexive #12 Start
             ============================================
             */
-            buff.BaseStream.Position = (Unknown4 + (i * 56) + 48);
-            int Unknown23 = buff.ReadInt32();
-            int Unknown24 = (buff.ReadInt32() - meta.map.secondaryMagic);
-            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Particles (Prt3)", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown23, Unknown24, 56, 11));
+            buff.BaseStream.Position = (reflexiveTranslation2 + (i * 56) + 48);
+            int reflexiveCount12 = buff.ReadInt32();
+            int reflexiveTranslation12 = (buff.ReadInt32() - meta.map.secondaryMagic);
+            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Particles (Prt3)", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount12, reflexiveTranslation12, 56, 11));
 
             // Each particle entry is 56 bytes, and its physics reflexive sits at offset 48 within
             // it.
-            for (int y = 0; y < Unknown23; y++)
+            for (int y = 0; y < reflexiveCount12; y++)
             {
                 /*
                 ============================================
                 |> Reflexive #13 Start
                 ============================================
                 */
-                buff.BaseStream.Position = (Unknown24 + (y * 56) + 48);
-                int Unknown25 = buff.ReadInt32();
-                int Unknown26 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Particle Physics (pmov)", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown25, Unknown26, 184, 12));
+                buff.BaseStream.Position = (reflexiveTranslation12 + (y * 56) + 48);
+                int reflexiveCount13 = buff.ReadInt32();
+                int reflexiveTranslation13 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Particle Physics (pmov)", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount13, reflexiveTranslation13, 184, 12));
 
                 // Each physics entry is 184 bytes. The gap between offsets 112 and 132 is 20 bytes
                 // instead of 16, so these offsets can't be produced from a single stride.
-                for (int z = 0; z < Unknown25; z++)
+                for (int z = 0; z < reflexiveCount13; z++)
                 {
                     /*
                     ============================================
                     |> Reflexive #14 Start
                     ============================================
                     */
-                    buff.BaseStream.Position = (Unknown26 + (z * 184) + 16);
-                    int Unknown27 = buff.ReadInt32();
-                    int Unknown28 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown80", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown27, Unknown28, 1, 13));
+                    buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 16);
+                    int reflexiveCount14 = buff.ReadInt32();
+                    int reflexiveTranslation14 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown80", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount14, reflexiveTranslation14, 1, 13));
 
                     /*
                     ============================================
                     |> Reflexive #15 Start
                     ============================================
                     */
-                    buff.BaseStream.Position = (Unknown26 + (z * 184) + 32);
-                    int Unknown29 = buff.ReadInt32();
-                    int Unknown30 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown85", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown29, Unknown30, 1, 14));
+                    buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 32);
+                    int reflexiveCount15 = buff.ReadInt32();
+                    int reflexiveTranslation15 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown85", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount15, reflexiveTranslation15, 1, 14));
 
                     /*
                     ============================================
                     |> Reflexive #16 Start
                     ============================================
                     */
-                    buff.BaseStream.Position = (Unknown26 + (z * 184) + 48);
-                    int Unknown31 = buff.ReadInt32();
-                    int Unknown32 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown90", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown31, Unknown32, 1, 15));
+                    buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 48);
+                    int reflexiveCount16 = buff.ReadInt32();
+                    int reflexiveTranslation16 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown90", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount16, reflexiveTranslation16, 1, 15));
 
                     /*
                     ============================================
                     |> Reflexive #17 Start
                     ============================================
                     */
-                    buff.BaseStream.Position = (Unknown26 + (z * 184) + 64);
-                    int Unknown33 = buff.ReadInt32();
-                    int Unknown34 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown95", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown33, Unknown34, 1, 16));
+                    buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 64);
+                    int reflexiveCount17 = buff.ReadInt32();
+                    int reflexiveTranslation17 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown95", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount17, reflexiveTranslation17, 1, 16));
 
                     /*
                     ============================================
                     |> Reflexive #18 Start
                     ============================================
                     */
-                    buff.BaseStream.Position = (Unknown26 + (z * 184) + 80);
-                    int Unknown35 = buff.ReadInt32();
-                    int Unknown36 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown100", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown35, Unknown36, 1, 17));
+                    buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 80);
+                    int reflexiveCount18 = buff.ReadInt32();
+                    int reflexiveTranslation18 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown100", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount18, reflexiveTranslation18, 1, 17));
 
                     /*
                     ============================================
                     |> Reflexive #19 Start
                     ============================================
                     */
-                    buff.BaseStream.Position = (Unknown26 + (z * 184) + 96);
-                    int Unknown37 = buff.ReadInt32();
-                    int Unknown38 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown105", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown37, Unknown38, 1, 18));
+                    buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 96);
+                    int reflexiveCount19 = buff.ReadInt32();
+                    int reflexiveTranslation19 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown105", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount19, reflexiveTranslation19, 1, 18));
 
                     /*
                     ============================================
                     |> Reflexive #20 Start
                     ============================================
                     */
-                    buff.BaseStream.Position = (Unknown26 + (z * 184) + 112);
-                    int Unknown39 = buff.ReadInt32();
-                    int Unknown40 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown110", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown39, Unknown40, 1, 19));
+                    buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 112);
+                    int reflexiveCount20 = buff.ReadInt32();
+                    int reflexiveTranslation20 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown110", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount20, reflexiveTranslation20, 1, 19));
 
                     /*
                     ============================================
                     |> Reflexive #21 Start
                     ============================================
                     */
-                    buff.BaseStream.Position = (Unknown26 + (z * 184) + 132);
-                    int Unknown41 = buff.ReadInt32();
-                    int Unknown42 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown116", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown41, Unknown42, 1, 20));
+                    buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 132);
+                    int reflexiveCount21 = buff.ReadInt32();
+                    int reflexiveTranslation21 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown116", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount21, reflexiveTranslation21, 1, 20));
 
                     /*
                     ============================================
                     |> Reflexive #22 Start
                     ============================================
                     */
-                    buff.BaseStream.Position = (Unknown26 + (z * 184) + 148);
-                    int Unknown43 = buff.ReadInt32();
-                    int Unknown44 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown121", int.Parse(buff.BaseStream.Position.ToString()) - 8, Unknown43, Unknown44, 1, 21));
+                    buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 148);
+                    int reflexiveCount22 = buff.ReadInt32();
+                    int reflexiveTranslation22 = (buff.ReadInt32() - meta.map.secondaryMagic);
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown121", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount22, reflexiveTranslation22, 1, 21));
                 }
             }
         }

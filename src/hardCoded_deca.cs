@@ -28,9 +28,9 @@ public class hardCoded_deca
                 // The next decal in the chain is referenced at +8 and the bitmap at +136, so their
                 // idents sit at +12 and +140.
                 br.BaseStream.Position = meta.Offset + 12;
-                layout.Idents.Add(new HardCodedLayout.Ident("Next Decal In Chain", int.Parse(br.BaseStream.Position.ToString()), br.ReadInt32(), meta.map));
+                layout.Idents.Add(new HardCodedLayout.Ident("Next Decal In Chain", (int)br.BaseStream.Position, br.ReadInt32(), meta.map));
                 br.BaseStream.Position = meta.Offset + 140;
-                layout.Idents.Add(new HardCodedLayout.Ident("Bitmap", int.Parse(br.BaseStream.Position.ToString()), br.ReadInt32(), meta.map));
+                layout.Idents.Add(new HardCodedLayout.Ident("Bitmap", (int)br.BaseStream.Position, br.ReadInt32(), meta.map));
             }
         }
         finally

@@ -75,7 +75,7 @@ public class hardCoded_effe
             // After the two four-byte reads the stream sits 8 bytes past the count field. Taking 8
             // off gives back the count field's offset; for example, for entry 0 at translation
             // 1000, that offset is 1024.
-            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Attachments? (lights and sounds)", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount3, reflexiveTranslation3, 56, 2));
+            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Attachments? (lights and sounds)", (int)buff.BaseStream.Position - 8, reflexiveCount3, reflexiveTranslation3, 56, 2));
 
             /*
             ============================================
@@ -85,7 +85,7 @@ public class hardCoded_effe
             buff.BaseStream.Position = (reflexiveTranslation2 + (i * 56) + 32);
             int reflexiveCount4 = buff.ReadInt32();
             int reflexiveTranslation4 = (buff.ReadInt32() - meta.map.secondaryMagic);
-            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown32", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount4, reflexiveTranslation4, 60, 3));
+            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown32", (int)buff.BaseStream.Position - 8, reflexiveCount4, reflexiveTranslation4, 60, 3));
 
             // Each entry of reflexive #4 is 60 bytes. Its nested reflexives sit at offsets 12
             // through 52, 8 bytes apart, and every one of them holds 1-byte chunks.
@@ -99,7 +99,7 @@ public class hardCoded_effe
                 buff.BaseStream.Position = (reflexiveTranslation4 + (x * 60) + 12);
                 int reflexiveCount5 = buff.ReadInt32();
                 int reflexiveTranslation5 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown36", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount5, reflexiveTranslation5, 1, 4));
+                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown36", (int)buff.BaseStream.Position - 8, reflexiveCount5, reflexiveTranslation5, 1, 4));
 
                 /*
                 ============================================
@@ -109,7 +109,7 @@ public class hardCoded_effe
                 buff.BaseStream.Position = (reflexiveTranslation4 + (x * 60) + 20);
                 int reflexiveCount6 = buff.ReadInt32();
                 int reflexiveTranslation6 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown39", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount6, reflexiveTranslation6, 1, 5));
+                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown39", (int)buff.BaseStream.Position - 8, reflexiveCount6, reflexiveTranslation6, 1, 5));
 
                 /*
                 ============================================
@@ -119,7 +119,7 @@ public class hardCoded_effe
                 buff.BaseStream.Position = (reflexiveTranslation4 + (x * 60) + 28);
                 int reflexiveCount7 = buff.ReadInt32();
                 int reflexiveTranslation7 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown42", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount7, reflexiveTranslation7, 1, 6));
+                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown42", (int)buff.BaseStream.Position - 8, reflexiveCount7, reflexiveTranslation7, 1, 6));
 
                 /*
                 ============================================
@@ -129,7 +129,7 @@ public class hardCoded_effe
                 buff.BaseStream.Position = (reflexiveTranslation4 + (x * 60) + 36);
                 int reflexiveCount8 = buff.ReadInt32();
                 int reflexiveTranslation8 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown45", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount8, reflexiveTranslation8, 1, 7));
+                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown45", (int)buff.BaseStream.Position - 8, reflexiveCount8, reflexiveTranslation8, 1, 7));
 
                 /*
                 ============================================
@@ -139,7 +139,7 @@ public class hardCoded_effe
                 buff.BaseStream.Position = (reflexiveTranslation4 + (x * 60) + 44);
                 int reflexiveCount9 = buff.ReadInt32();
                 int reflexiveTranslation9 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown48", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount9, reflexiveTranslation9, 1, 8));
+                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown48", (int)buff.BaseStream.Position - 8, reflexiveCount9, reflexiveTranslation9, 1, 8));
 
                 /*
                 ============================================
@@ -149,7 +149,7 @@ public class hardCoded_effe
                 buff.BaseStream.Position = (reflexiveTranslation4 + (x * 60) + 52);
                 int reflexiveCount10 = buff.ReadInt32();
                 int reflexiveTranslation10 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown51", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount10, reflexiveTranslation10, 1, 9));
+                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown51", (int)buff.BaseStream.Position - 8, reflexiveCount10, reflexiveTranslation10, 1, 9));
             }
 
             /*
@@ -163,7 +163,7 @@ public class hardCoded_effe
             // Reflexive #11 is read only after the nested loop above has finished. Because of
             // that, its position is worked out again from the parent entry instead of taken from
             // the stream.
-            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown55", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount11, reflexiveTranslation11, 20, 10));
+            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown55", (int)buff.BaseStream.Position - 8, reflexiveCount11, reflexiveTranslation11, 20, 10));
 
             /*
             ============================================
@@ -173,7 +173,7 @@ public class hardCoded_effe
             buff.BaseStream.Position = (reflexiveTranslation2 + (i * 56) + 48);
             int reflexiveCount12 = buff.ReadInt32();
             int reflexiveTranslation12 = (buff.ReadInt32() - meta.map.secondaryMagic);
-            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Particles (Prt3)", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount12, reflexiveTranslation12, 56, 11));
+            layout.Reflexives.Add(new HardCodedLayout.Reflexive("Particles (Prt3)", (int)buff.BaseStream.Position - 8, reflexiveCount12, reflexiveTranslation12, 56, 11));
 
             // Each particle entry is 56 bytes, and its physics reflexive sits at offset 48 within
             // it.
@@ -187,7 +187,7 @@ public class hardCoded_effe
                 buff.BaseStream.Position = (reflexiveTranslation12 + (y * 56) + 48);
                 int reflexiveCount13 = buff.ReadInt32();
                 int reflexiveTranslation13 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Particle Physics (pmov)", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount13, reflexiveTranslation13, 184, 12));
+                layout.Reflexives.Add(new HardCodedLayout.Reflexive("Particle Physics (pmov)", (int)buff.BaseStream.Position - 8, reflexiveCount13, reflexiveTranslation13, 184, 12));
 
                 // Each physics entry is 184 bytes. The gap between offsets 112 and 132 is 20 bytes
                 // instead of 16, so these offsets can't be produced from a single stride.
@@ -201,7 +201,7 @@ public class hardCoded_effe
                     buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 16);
                     int reflexiveCount14 = buff.ReadInt32();
                     int reflexiveTranslation14 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown80", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount14, reflexiveTranslation14, 1, 13));
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown80", (int)buff.BaseStream.Position - 8, reflexiveCount14, reflexiveTranslation14, 1, 13));
 
                     /*
                     ============================================
@@ -211,7 +211,7 @@ public class hardCoded_effe
                     buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 32);
                     int reflexiveCount15 = buff.ReadInt32();
                     int reflexiveTranslation15 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown85", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount15, reflexiveTranslation15, 1, 14));
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown85", (int)buff.BaseStream.Position - 8, reflexiveCount15, reflexiveTranslation15, 1, 14));
 
                     /*
                     ============================================
@@ -221,7 +221,7 @@ public class hardCoded_effe
                     buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 48);
                     int reflexiveCount16 = buff.ReadInt32();
                     int reflexiveTranslation16 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown90", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount16, reflexiveTranslation16, 1, 15));
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown90", (int)buff.BaseStream.Position - 8, reflexiveCount16, reflexiveTranslation16, 1, 15));
 
                     /*
                     ============================================
@@ -231,7 +231,7 @@ public class hardCoded_effe
                     buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 64);
                     int reflexiveCount17 = buff.ReadInt32();
                     int reflexiveTranslation17 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown95", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount17, reflexiveTranslation17, 1, 16));
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown95", (int)buff.BaseStream.Position - 8, reflexiveCount17, reflexiveTranslation17, 1, 16));
 
                     /*
                     ============================================
@@ -241,7 +241,7 @@ public class hardCoded_effe
                     buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 80);
                     int reflexiveCount18 = buff.ReadInt32();
                     int reflexiveTranslation18 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown100", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount18, reflexiveTranslation18, 1, 17));
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown100", (int)buff.BaseStream.Position - 8, reflexiveCount18, reflexiveTranslation18, 1, 17));
 
                     /*
                     ============================================
@@ -251,7 +251,7 @@ public class hardCoded_effe
                     buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 96);
                     int reflexiveCount19 = buff.ReadInt32();
                     int reflexiveTranslation19 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown105", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount19, reflexiveTranslation19, 1, 18));
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown105", (int)buff.BaseStream.Position - 8, reflexiveCount19, reflexiveTranslation19, 1, 18));
 
                     /*
                     ============================================
@@ -261,7 +261,7 @@ public class hardCoded_effe
                     buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 112);
                     int reflexiveCount20 = buff.ReadInt32();
                     int reflexiveTranslation20 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown110", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount20, reflexiveTranslation20, 1, 19));
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown110", (int)buff.BaseStream.Position - 8, reflexiveCount20, reflexiveTranslation20, 1, 19));
 
                     /*
                     ============================================
@@ -271,7 +271,7 @@ public class hardCoded_effe
                     buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 132);
                     int reflexiveCount21 = buff.ReadInt32();
                     int reflexiveTranslation21 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown116", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount21, reflexiveTranslation21, 1, 20));
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown116", (int)buff.BaseStream.Position - 8, reflexiveCount21, reflexiveTranslation21, 1, 20));
 
                     /*
                     ============================================
@@ -281,7 +281,7 @@ public class hardCoded_effe
                     buff.BaseStream.Position = (reflexiveTranslation13 + (z * 184) + 148);
                     int reflexiveCount22 = buff.ReadInt32();
                     int reflexiveTranslation22 = (buff.ReadInt32() - meta.map.secondaryMagic);
-                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown121", int.Parse(buff.BaseStream.Position.ToString()) - 8, reflexiveCount22, reflexiveTranslation22, 1, 21));
+                    layout.Reflexives.Add(new HardCodedLayout.Reflexive("Unknown121", (int)buff.BaseStream.Position - 8, reflexiveCount22, reflexiveTranslation22, 1, 21));
                 }
             }
         }
@@ -317,7 +317,7 @@ public class hardCoded_effe
                         // Each reference is read at a fixed offset inside each chunk. Here that
                         // offset is 16; in the later passes it is 4.
                         buff.BaseStream.Position = ((layout.Reflexives[l].Translation + (k * layout.Reflexives[l].ChunkSize)) + 16);
-                        layout.Idents.Add(new HardCodedLayout.Ident("Unknown [" + d.ToString() + "]", int.Parse(buff.BaseStream.Position.ToString()), buff.ReadInt32(), meta.map));
+                        layout.Idents.Add(new HardCodedLayout.Ident("Unknown [" + d.ToString() + "]", (int)buff.BaseStream.Position, buff.ReadInt32(), meta.map));
                         d++;
                     }
                 }
@@ -335,7 +335,7 @@ public class hardCoded_effe
                     for (int k = 0; k < layout.Reflexives[l].ChunkCount; k++)
                     {
                         buff.BaseStream.Position = ((layout.Reflexives[l].Translation + (k * layout.Reflexives[l].ChunkSize)) + 4);
-                        layout.Idents.Add(new HardCodedLayout.Ident("Unknown [" + d.ToString() + "]", int.Parse(buff.BaseStream.Position.ToString()), buff.ReadInt32(), meta.map));
+                        layout.Idents.Add(new HardCodedLayout.Ident("Unknown [" + d.ToString() + "]", (int)buff.BaseStream.Position, buff.ReadInt32(), meta.map));
                         d++;
                     }
                 }
@@ -353,7 +353,7 @@ public class hardCoded_effe
                     for (int k = 0; k < layout.Reflexives[l].ChunkCount; k++)
                     {
                         buff.BaseStream.Position = ((layout.Reflexives[l].Translation + (k * layout.Reflexives[l].ChunkSize)) + 4);
-                        layout.Idents.Add(new HardCodedLayout.Ident("Unknown [" + d.ToString() + "]", int.Parse(buff.BaseStream.Position.ToString()), buff.ReadInt32(), meta.map));
+                        layout.Idents.Add(new HardCodedLayout.Ident("Unknown [" + d.ToString() + "]", (int)buff.BaseStream.Position, buff.ReadInt32(), meta.map));
                         d++;
                     }
                 }
@@ -371,7 +371,7 @@ public class hardCoded_effe
                     for (int k = 0; k < layout.Reflexives[l].ChunkCount; k++)
                     {
                         buff.BaseStream.Position = ((layout.Reflexives[l].Translation + (k * layout.Reflexives[l].ChunkSize)) + 4);
-                        layout.Idents.Add(new HardCodedLayout.Ident("Unknown [" + d.ToString() + "]", int.Parse(buff.BaseStream.Position.ToString()), buff.ReadInt32(), meta.map));
+                        layout.Idents.Add(new HardCodedLayout.Ident("Unknown [" + d.ToString() + "]", (int)buff.BaseStream.Position, buff.ReadInt32(), meta.map));
                         d++;
                     }
                 }
@@ -383,7 +383,7 @@ public class hardCoded_effe
                 ##################
             */
             buff.BaseStream.Position = (meta.Offset + 32);
-            layout.Idents.Add(new HardCodedLayout.Ident("Unknown", int.Parse(buff.BaseStream.Position.ToString()), buff.ReadInt32(), meta.map));
+            layout.Idents.Add(new HardCodedLayout.Ident("Unknown", (int)buff.BaseStream.Position, buff.ReadInt32(), meta.map));
         }
 
 
@@ -414,7 +414,7 @@ public class hardCoded_effe
                     {
 						buff.BaseStream.Position = (layout.Reflexives[l].Translation + (k * layout.Reflexives[l].ChunkSize));
                         // Only 16 bits are read here, where the ident passes read 32.
-                        layout.StringIDs.Add(new HardCodedLayout.StringID("Unknown [" + d.ToString() + "]", int.Parse(buff.BaseStream.Position.ToString()), buff.ReadInt16(), meta.map));
+                        layout.StringIDs.Add(new HardCodedLayout.StringID("Unknown [" + d.ToString() + "]", (int)buff.BaseStream.Position, buff.ReadInt16(), meta.map));
                         d++;
                     }
                 }

@@ -86,11 +86,10 @@ namespace Daltara.Halo_2.Raw.ugh_
             public string Name;
             #endregion
 
-            public SoundNamesChunk(int chunkoffset, ref Map.Meta meta, ref System.IO.BinaryReader BR)
+            public SoundNamesChunk(int chunkoffset, ref Map.Meta meta, ref System.IO.BinaryReader metaBR)
             {
                 // The shared reader is moved to each entry's position, so after a constructor its
                 // position is left past that entry.
-                var metaBR = BR;
                 metaBR.BaseStream.Position = chunkoffset;
                 #region Name
                 // The short read here is an index into the map's string table; a value outside its
@@ -120,9 +119,8 @@ namespace Daltara.Halo_2.Raw.ugh_
             {
             }
 
-            public SoundPermutationsChunk(int chunkoffset, ref Map.Meta meta, ref System.IO.BinaryReader BR)
+            public SoundPermutationsChunk(int chunkoffset, ref Map.Meta meta, ref System.IO.BinaryReader metaBR)
             {
-                var metaBR = BR;
                 metaBR.BaseStream.Position = chunkoffset;
 
                 Unknown = metaBR.ReadInt16();
@@ -149,9 +147,8 @@ namespace Daltara.Halo_2.Raw.ugh_
             public List<SoundRawType1DataChunk> RawChunks = new List<SoundRawType1DataChunk>();
             #endregion
 
-            public SoundChoicesChunk(int chunkoffset, ref Map.Meta meta, ref System.IO.BinaryReader BR)
+            public SoundChoicesChunk(int chunkoffset, ref Map.Meta meta, ref System.IO.BinaryReader metaBR)
             {
-                var metaBR = BR;
                 metaBR.BaseStream.Position = chunkoffset;
 
                 Index = metaBR.ReadUInt32();
@@ -170,9 +167,8 @@ namespace Daltara.Halo_2.Raw.ugh_
             public int Size;
             #endregion
 
-            public SoundRawType1DataChunk(int chunkoffset, ref Map.Meta meta, ref System.IO.BinaryReader BR)
+            public SoundRawType1DataChunk(int chunkoffset, ref Map.Meta meta, ref System.IO.BinaryReader metaBR)
             {
-                var metaBR = BR;
                 metaBR.BaseStream.Position = chunkoffset;
 
                 #region RawData + RawLocation
